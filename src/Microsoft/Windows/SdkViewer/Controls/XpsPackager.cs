@@ -9,7 +9,8 @@ namespace Microsoft.Windows.SdkViewer.Controls
     using System.Windows.Annotations;
     using System.Windows.Annotations.Storage;
     using System.Windows.Controls.Primitives;
-    using System.Windows.Serialization;
+    using System.Windows.Documents;
+    using System.Windows.Markup;
     using System.Windows.Xps.Packaging;
     using System.Windows.Xps.Serialization;
 
@@ -67,14 +68,14 @@ namespace Microsoft.Windows.SdkViewer.Controls
         /// The AnnotationService to use to fetch the annotations
         /// </param>
         /// <returns>Serialized Xps content</returns>
-        public static IDocumentPaginator Copy(DocumentViewerBase documentViewer, AnnotationService annotationService)
+        public static DocumentPaginator Copy(DocumentViewerBase documentViewer, AnnotationService annotationService)
         {
             if (documentViewer == null)
             {
                 throw new ArgumentNullException("documentViewer", "Param must be set to a valid instance of the DocumentViewerBase class (null passed in)");
             }
 
-            IDocumentPaginator paginator;
+            DocumentPaginator paginator;
             string xaml = GetXaml(documentViewer);
             byte[] content = Encoding.UTF8.GetBytes(xaml);
 
@@ -82,8 +83,8 @@ namespace Microsoft.Windows.SdkViewer.Controls
             {
                 // Reparsing gives a detached viewer, so the returned paginator does not share the
                 // on-screen document.
-                DocumentViewerBase dv = (DocumentViewerBase)Parser.LoadXml(fs);
-                paginator = dv.Document;
+                DocumentViewerBase dv = (DocumentViewerBase)XamlReader.Load(fs);
+                paginator = dv.Document.DocumentPaginator;
 
                 // Without a service the copy carries no notes.
                 if (annotationService != null)
@@ -108,7 +109,7 @@ namespace Microsoft.Windows.SdkViewer.Controls
             // Serialize the document viewer to xaml
             using (MemoryStream fs = new MemoryStream())
             {
-                Parser.SaveAsXml(documentViewer, fs);
+                XamlWriter.Save(documentViewer, fs);
                 // GetBuffer returns the whole backing array, which can hold unused bytes past the
                 // written XAML. The cut further down discards them.
                 xaml = Encoding.UTF8.GetString(fs.GetBuffer());
@@ -154,12 +155,10 @@ namespace Microsoft.Windows.SdkViewer.Controls
             // AccelaratorKeys for CommandBars is being returned in the Xaml where it is not a valid key
             xaml = Regex.Replace(xaml, "<PresentationCore_Provider_\\d+:AutomationProvider.AcceleratorKey>.*?</PresentationCore_Provider_\\d+:AutomationProvider.AcceleratorKey>", "", RegexOptions.Multiline | RegexOptions.Compiled);
 
-            string strCutoffPoint = "</DocumentViewerBase.Document>";
-            // Keeps everything up to the last closing Document tag and drops whatever the viewer
-            // serialized after it, including trailing buffer bytes. The root element is then
-            // closed again by hand.
+            string strCutoffPoint = ">";
+            // Keeps everything up to the root element's closing tag, the last '>' in the text, and
+            // drops the unused buffer bytes after it.
             xaml = xaml.Substring(0, xaml.LastIndexOf(strCutoffPoint) + strCutoffPoint.Length);
-            xaml += "</SdkViewer_Controls_1:SdkSinglePageViewer>";
             return xaml;
         }
 
@@ -182,8 +181,8 @@ namespace Microsoft.Windows.SdkViewer.Controls
                     {
                         XpsPackagingPolicy p = new XpsPackagingPolicy(xpsFile);
                         XpsSerializationManager xpsWriter = new XpsSerializationManager(p, false);
-                        DocumentViewerBase docView = (DocumentViewerBase)Parser.LoadXml(fs);
-                        IDocumentPaginator idp = docView.Document;
+                        DocumentViewerBase docView = (DocumentViewerBase)XamlReader.Load(fs);
+                        DocumentPaginator idp = docView.Document.DocumentPaginator;
 
                         // A disabled service is treated like a missing one, so no notes are
                         // written.
