@@ -86,8 +86,9 @@ namespace Microsoft.Windows.SdkViewer.Controls
                 DocumentViewerBase dv = (DocumentViewerBase)XamlReader.Load(fs);
                 paginator = dv.Document.DocumentPaginator;
 
-                // Without a service the copy carries no notes.
-                if (annotationService != null)
+                // Without an enabled service the copy carries no notes, as in SerializeXaml: a
+                // disabled service has no store.
+                if (annotationService != null && annotationService.IsEnabled)
                 {
                     // Wrapping makes each page render the annotations held in the service's store.
                     paginator = new AnnotationDocumentPaginator(paginator, annotationService.Store);
@@ -127,6 +128,13 @@ namespace Microsoft.Windows.SdkViewer.Controls
                 string sIndex = i.ToString();
                 int sLength = sIndex.Length;
                 Group group = matches[i].Groups[1];
+
+                // A name no longer than the index stays as it is: cutting it would leave only
+                // digits, which is no valid name, or a negative length.
+                if (group.Length <= sLength)
+                {
+                    continue;
+                }
 
                 string sTemp = group.Value.Substring(0, group.Length - sLength) + sIndex;
                 xaml = xaml.Substring(0, group.Index) + sTemp + xaml.Substring(group.Index + group.Length);
