@@ -79,12 +79,12 @@ namespace Microsoft.Windows.SdkViewer.Controls
             string xaml = GetXaml(documentViewer);
             byte[] content = Encoding.UTF8.GetBytes(xaml);
 
-            using (MemoryStream fs = new MemoryStream(content))
+            using (MemoryStream xamlStream = new MemoryStream(content))
             {
                 // Reparsing gives a detached viewer, so the returned paginator does not share the
                 // on-screen document.
-                DocumentViewerBase dv = (DocumentViewerBase)XamlReader.Load(fs);
-                paginator = dv.Document.DocumentPaginator;
+                DocumentViewerBase docView = (DocumentViewerBase)XamlReader.Load(xamlStream);
+                paginator = docView.Document.DocumentPaginator;
 
                 // Without an enabled service the copy carries no notes, as in SerializeXaml: a
                 // disabled service has no store.
@@ -108,12 +108,12 @@ namespace Microsoft.Windows.SdkViewer.Controls
             string xaml = string.Empty;
 
             // Serialize the document viewer to xaml
-            using (MemoryStream fs = new MemoryStream())
+            using (MemoryStream xamlStream = new MemoryStream())
             {
-                XamlWriter.Save(documentViewer, fs);
+                XamlWriter.Save(documentViewer, xamlStream);
                 // GetBuffer returns the whole backing array, which can hold unused bytes past the
                 // written XAML. The cut further down discards them.
-                xaml = Encoding.UTF8.GetString(fs.GetBuffer());
+                xaml = Encoding.UTF8.GetString(xamlStream.GetBuffer());
             }
 
             // Some adtype type properties get inlined to DependencyObject.Name as a xmlns: and a number is added unknowingly
@@ -179,7 +179,7 @@ namespace Microsoft.Windows.SdkViewer.Controls
         {
             byte[] content = Encoding.UTF8.GetBytes(xamlContent);
 
-            using (MemoryStream fs = new MemoryStream(content))
+            using (MemoryStream xamlStream = new MemoryStream(content))
             {
                 // FileMode.Create replaces any package already in the stream, and the package
                 // needs read, write and seek access.
@@ -187,16 +187,16 @@ namespace Microsoft.Windows.SdkViewer.Controls
                 {
                     using (XpsDocument xpsFile = new XpsDocument(container, CompressionOption.Normal))
                     {
-                        XpsPackagingPolicy p = new XpsPackagingPolicy(xpsFile);
-                        XpsSerializationManager xpsWriter = new XpsSerializationManager(p, false);
-                        DocumentViewerBase docView = (DocumentViewerBase)XamlReader.Load(fs);
-                        DocumentPaginator idp = docView.Document.DocumentPaginator;
+                        XpsPackagingPolicy policy = new XpsPackagingPolicy(xpsFile);
+                        XpsSerializationManager xpsWriter = new XpsSerializationManager(policy, false);
+                        DocumentViewerBase docView = (DocumentViewerBase)XamlReader.Load(xamlStream);
+                        DocumentPaginator paginator = docView.Document.DocumentPaginator;
 
                         // A disabled service is treated like a missing one, so no notes are
                         // written.
                         if (annotationService == null || !annotationService.IsEnabled)
                         {
-                            xpsWriter.SaveAsXaml(idp);
+                            xpsWriter.SaveAsXaml(paginator);
                         }
                         else
                         {
@@ -216,8 +216,8 @@ namespace Microsoft.Windows.SdkViewer.Controls
                                     annotationStore.AddAnnotation(ann);
                                 }
 
-                                idp = new AnnotationDocumentPaginator(idp, tempService.Store);
-                                xpsWriter.SaveAsXaml(idp);
+                                paginator = new AnnotationDocumentPaginator(paginator, tempService.Store);
+                                xpsWriter.SaveAsXaml(paginator);
                                 // The copied notes are taken out of the temporary store once the
                                 // document has been written, before the service is disabled.
                                 foreach (Annotation ann in annotations)
