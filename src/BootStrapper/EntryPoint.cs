@@ -19,7 +19,7 @@ namespace BootStrapper
             // Main creates it first, and then the Single Instance agent reutrns a
             // different Main 
             Microsoft.Windows.SdkViewer.SdkViewerApplication app = new Microsoft.Windows.SdkViewer.SdkViewerApplication();
-            app._InitializeThis();
+            app.InitializeComponent();
 
             // The value returned by Run becomes the process exit code.
             return app.Run(args);

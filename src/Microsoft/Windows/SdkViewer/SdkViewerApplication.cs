@@ -23,7 +23,7 @@ namespace Microsoft.Windows.SdkViewer
         /// <summary>
         /// Creates the viewer, its annotation service and the main window
         /// </summary>
-        public void _InitializeThis()
+        public void InitializeComponent()
         {
             viewer = new FlowDocumentPageViewer();
 
